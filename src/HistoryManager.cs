@@ -118,6 +118,8 @@ namespace AutoHistory
             // share one global subfolder.
             foreach (string file in Directory.GetFiles(historyPath, originalFile.Name + ".*", SearchOption.TopDirectoryOnly))
             {
+                // Skips the copies of a file named like this one plus an extension, such as "a.txt.bak".
+                if (!String.Equals(Path.GetFileNameWithoutExtension(file), originalFile.Name, StringComparison.OrdinalIgnoreCase)) continue;
                 files.Add(new HistoryFile(sourceFile, file));
             }
 
@@ -154,8 +156,9 @@ namespace AutoHistory
 
         /// <summary>
         /// Creates the folder on demand, so even listing or reading makes it exist. Global copies
-        /// go under a subfolder named after the file without its extension, and local copies go
-        /// into a sibling ".AutoHistory" folder.
+        /// go under the file's folder path and then a subfolder named after the file without its
+        /// extension, for example "C:\docs\a.txt" under "C\docs\a", and local copies go into a
+        /// sibling ".AutoHistory" folder.
         /// </summary>
         internal static string GetHistoryPath(FileInfo fileInfo)
         {
@@ -163,7 +166,10 @@ namespace AutoHistory
 
             if (Settings.Instance.UseGlobalHistoryLocation)
             {
-                historyPath = Path.Combine(Settings.Instance.GlobalHistoryLocation, Path.GetFileNameWithoutExtension(fileInfo.FullName));
+                // The file's folder path, root included, keeps files of one name in different folders apart.
+                string root = Path.GetPathRoot(fileInfo.DirectoryName);
+                string folder = Path.Combine(root.Replace(":", String.Empty).Trim('\\', '/'), fileInfo.DirectoryName.Substring(root.Length));
+                historyPath = Path.Combine(Settings.Instance.GlobalHistoryLocation, folder, Path.GetFileNameWithoutExtension(fileInfo.FullName));
             }
             else
             {

@@ -92,10 +92,11 @@ namespace AutoHistory.Core
 			var info = new FileInfo(sourceFile);
 			string directory = GetHistoryPath(info);
 			var list = new List<HistoryFile>();
-			// The pattern also matches files whose names only start with this name plus a dot, and
-			// HistoryFile then has to parse their extension.
+			// The pattern also matches files whose names only start with this name plus a dot, such
+			// as the copies of "a.txt.bak" for "a.txt"; those are skipped.
 			foreach (string file in Directory.GetFiles(directory, info.Name + ".*", SearchOption.TopDirectoryOnly))
 			{
+				if (!string.Equals(Path.GetFileNameWithoutExtension(file), info.Name, StringComparison.OrdinalIgnoreCase)) { continue; }
 				list.Add(new HistoryFile(sourceFile, file));
 			}
 			return list;
@@ -138,7 +139,13 @@ namespace AutoHistory.Core
 			string history = string.Empty;
 			
 			if (Settings.Instance.UseGlobalHistoryLocation)
-				history = Path.Combine(Settings.Instance.GlobalHistoryLocation, Path.Combine(fileInfo.Directory.Name, Path.GetFileNameWithoutExtension(fileInfo.FullName)));
+			{
+				// The whole folder path, with the root as a plain name ("C:\" becomes "C"), keeps files of
+				// one name in different folders apart.
+				string root = Path.GetPathRoot(fileInfo.DirectoryName);
+				string folder = Path.Combine(root.Replace(":", string.Empty).Trim('\\', '/'), fileInfo.DirectoryName.Substring(root.Length));
+				history = Path.Combine(Settings.Instance.GlobalHistoryLocation, Path.Combine(folder, Path.GetFileNameWithoutExtension(fileInfo.FullName)));
+			}
 			else
 			{
 				string fileName = ".AutoHistory";

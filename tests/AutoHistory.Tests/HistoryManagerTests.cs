@@ -129,26 +129,34 @@ namespace AutoHistory.Tests
             Settings.Instance.GlobalHistoryLocation = global;
             string text = Save(Path.Combine(work, "a.txt"), "text");
             string doc = Save(Path.Combine(work, "a.doc"), "doc");
+            string other = Save(Path.Combine(Directory.CreateDirectory(Path.Combine(work, "other")).FullName, "a.txt"), "other");
 
-            Assert.Equal(Path.Combine(global, "a"), Path.GetDirectoryName(HistoryManager.GetHistoryList(text).Single().File));
+            Assert.Equal(Path.Combine(global, work.TrimStart('/'), "a"), Path.GetDirectoryName(HistoryManager.GetHistoryList(text).Single().File));
             Assert.Equal(new[] { "text" }, Contents(text));
             Assert.Equal(new[] { "doc" }, Contents(doc));
+            Assert.Equal(new[] { "other" }, Contents(other));
             Assert.False(Directory.Exists(Path.Combine(work, ".AutoHistory")));
         }
 
         [Fact]
-        public void CoreGlobalLocationAddsTheParentFolderName()
+        public void CoreGlobalLocationFollowsTheFolderPath()
         {
             Core.Settings.Instance.UseGlobalHistoryLocation = true;
             Core.Settings.Instance.GlobalHistoryLocation = Path.Combine(work, "global");
-            string file = Path.Combine(work, "a.txt");
-            File.WriteAllText(file, "text");
+            string[] files = { Path.Combine(work, "x", "docs", "a.txt"), Path.Combine(work, "y", "docs", "a.txt") };
+            foreach (string file in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(file));
+                File.WriteAllText(file, file);
+                Core.HistoryManager.AddFile(file);
+            }
 
-            Core.HistoryManager.AddFile(file);
-
-            var copy = Core.HistoryManager.GetHistoryList(file).Single();
-            Assert.Equal(Path.Combine(work, "global", Path.GetFileName(work), "a"), Path.GetDirectoryName(copy.File));
-            Assert.Equal("text", File.ReadAllText(copy.File));
+            foreach (string file in files)
+            {
+                var copy = Core.HistoryManager.GetHistoryList(file).Single();
+                Assert.Equal(Path.Combine(work, "global", Path.GetDirectoryName(file).TrimStart('/'), "a"), Path.GetDirectoryName(copy.File));
+                Assert.Equal(file, File.ReadAllText(copy.File));
+            }
         }
 
         [Fact]
