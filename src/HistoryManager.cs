@@ -70,7 +70,7 @@ namespace AutoHistory
             string historyPath = GetHistoryPath(originalFile);
 
             string historyFileName = Path.Combine(historyPath, originalFile.Name + "." + timestamp.ToString());
-            string tempFileName = Path.GetTempPath();
+            string tempPath = Path.GetTempPath();
 
             
             FileInfo historyFile = new FileInfo(historyFileName);
@@ -78,7 +78,7 @@ namespace AutoHistory
             // "report.docx" with timestamp 123 becomes "report123.docx".
             string newFilename = Path.GetFileNameWithoutExtension(originalFile.Name) + timestamp.ToString() + originalFile.Extension;
             // Overwrites, so opening the same version again replaces the earlier temp copy.
-            historyFile = historyFile.CopyTo(Path.Combine(tempFileName, newFilename), true);
+            historyFile = historyFile.CopyTo(Path.Combine(tempPath, newFilename), true);
 
             return historyFile.FullName;
         }

@@ -17,16 +17,16 @@ namespace AutoHistory.Core
 		public static void AddFile(string sourceFile)
 		{
 			// Get the given file.
-			var old = new FileInfo(sourceFile);
+			var source = new FileInfo(sourceFile);
 
 			// Get history location for it.
-			string directory = GetHistoryPath(old);
+			string directory = GetHistoryPath(source);
 
 			// Copy it into the history folder.
-			string history = Path.Combine(directory, old.Name + "." + DateTime.Now.ToBinary().ToString());
+			string history = Path.Combine(directory, source.Name + "." + DateTime.Now.ToBinary().ToString());
 			// The timestamp comes from DateTime.Now.ToBinary(), so two copies with the same binary
 			// value overwrite each other.
-			old.CopyTo(history, true);
+			source.CopyTo(history, true);
 
 			// Clean up the history for that file.
 			CleanupHistory(sourceFile);
@@ -39,13 +39,13 @@ namespace AutoHistory.Core
 		public static void RecoverFile(string sourceFile, long timestamp)
 		{
 			// Get the existing history file
-			var old = new FileInfo(sourceFile);
-			string directory = GetHistoryPath(old);
-			string filename = Path.Combine(directory, old.Name + "." + timestamp.ToString());
+			var source = new FileInfo(sourceFile);
+			string directory = GetHistoryPath(source);
+			string filename = Path.Combine(directory, source.Name + "." + timestamp.ToString());
 			var stored = new FileInfo(filename);
 
 			// Copy it over the existing file to recover it
-			stored.CopyTo(old.FullName, true);
+			stored.CopyTo(source.FullName, true);
 		}
 
 		public static void OpenFile(string sourceFile, long timestamp)
@@ -58,16 +58,16 @@ namespace AutoHistory.Core
 		public static string GetFilename(string sourceFile, long timestamp)
 		{
 			// Get the existing history file
-			var old = new FileInfo(sourceFile);
-			string directory = GetHistoryPath(old);
-			string filename = Path.Combine(directory, old.Name + "." + timestamp.ToString());
+			var source = new FileInfo(sourceFile);
+			string directory = GetHistoryPath(source);
+			string filename = Path.Combine(directory, source.Name + "." + timestamp.ToString());
 
 			// Copy the file to a temporary location
 			string tempDir = Path.GetTempPath();
 			var stored = new FileInfo(filename);
 			// The timestamp goes into the name to keep copies of different versions apart in the
 			// temp folder.
-			string tempName = Path.GetFileNameWithoutExtension(old.Name) + timestamp.ToString() + old.Extension;
+			string tempName = Path.GetFileNameWithoutExtension(source.Name) + timestamp.ToString() + source.Extension;
 			stored = stored.CopyTo(Path.Combine(tempDir, tempName), true);
 
 			return stored.FullName;
@@ -76,12 +76,12 @@ namespace AutoHistory.Core
 		public static void DeleteFiles(string sourceFile, long[] timestamps)
 		{
 			// Get the existing history file
-			var old = new FileInfo(sourceFile);
-			string directory = GetHistoryPath(old);
+			var source = new FileInfo(sourceFile);
+			string directory = GetHistoryPath(source);
 
 			foreach (long timestamp in timestamps)
 			{
-				string filename = Path.Combine(directory, old.Name + "." + timestamp.ToString());
+				string filename = Path.Combine(directory, source.Name + "." + timestamp.ToString());
 				File.Delete(filename);
 			}
 		}
@@ -122,14 +122,14 @@ namespace AutoHistory.Core
 			// Find the X oldest entries
 			var query = fileList.OrderByDescending(of => of.Date);
 			int ct = 0;
-			foreach (var hostFile in query)
+			foreach (var historyFile in query)
 			{
 				ct++;
 				if (ct > max)
 				{
 					// Deletes one file per call; DeleteFiles repeats the history-path lookup each
 					// time.
-					HistoryManager.DeleteFiles(sourceFile, new long[] { hostFile.Timestamp });
+					HistoryManager.DeleteFiles(sourceFile, new long[] { historyFile.Timestamp });
 				}
 			}
 		}
@@ -148,8 +148,8 @@ namespace AutoHistory.Core
 			}
 			else
 			{
-				string fileName = ".AutoHistory";
-				history = Path.Combine(fileInfo.DirectoryName, fileName);
+				string historyFolder = ".AutoHistory";
+				history = Path.Combine(fileInfo.DirectoryName, historyFolder);
 			}
 
 			// Create location if it doesn't exist
