@@ -72,7 +72,7 @@ namespace AutoHistory
                 Directory.CreateDirectory(settingsDirectory);
             }
 
-            return Path.Combine(settingsDirectory, "Settings.xml"); ;
+            return Path.Combine(settingsDirectory, "Settings.xml");
         }
         #endregion
 

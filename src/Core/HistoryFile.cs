@@ -15,7 +15,7 @@ namespace AutoHistory.Core
 			this.File = historyFile;
 			// Expects a name ending in "." plus a long, as built by AddFile; any other extension
 			// makes Parse throw.
-			this.Timestamp = long.Parse(Path.GetExtension(historyFile).TrimStart(new char[] { '.' }));
+			this.Timestamp = long.Parse(Path.GetExtension(historyFile).TrimStart('.'));
 		}
 
 		public DateTime Date
